@@ -81,7 +81,7 @@ namespace LorreTro.Manager.Tools
     }
 
 
-    [ComImport, Guid("270CAE9B-C2FA-11CF-8795-00AA00C00920")]
+    [ComImport, Guid("17D6CCD8-3B7B-11D2-B9E0-00C04FD8DBF7")]
     [ClassInterface(ClassInterfaceType.None)]
     private class DSObjectPicker { }
     #endregion
