@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -36,6 +38,55 @@ namespace LorreTro.Manager.Tools.Tests
                 authentication.SelectedIndex = 0;
                 Assert.False(user.Enabled);
             }
+        }
+
+        [Fact]
+        public void SqlInstanceFindListsEachSqlServerOnceOrLeavesTheList()
+        {
+            using (var dlg = new SQLInstanceSettingsDlg())
+            {
+                dlg.Show();
+                var find = (Button)dlg.Controls["butFindExistingInstance"];
+                var instances = (ComboBox)dlg.Controls["SQLInstanceList"];
+
+                Environment.SetEnvironmentVariable("STUB_SERVERS", "FILES1=2");
+                find.PerformClick();
+                Assert.Equal(new[] { "(local)" }, instances.Items.Cast<string>());
+
+                Environment.SetEnvironmentVariable("STUB_SERVERS", "SQL1=4;FILES1=2;SQL2=5;SQL1=4");
+                find.PerformClick();
+                Assert.Equal(new[] { "SQL1", "SQL2" }, instances.Items.Cast<string>());
+            }
+        }
+
+        [Fact]
+        public void ServiceAccountDialogTakesThePickedAccountAndClosesOnItsPassword()
+        {
+            Environment.SetEnvironmentVariable("STUB_PICKER_SELECTION", "WinNT://CORP/jdoe");
+            Environment.SetEnvironmentVariable("STUB_ACCOUNTS", @"OTHER\jdoe=x;CORP\jdoe=Secret1");
+            using (var dlg = new ServiceAccountSettingsDlg())
+            {
+                dlg.Show();
+                ((Button)dlg.Controls["buttonFind"]).PerformClick();
+                Application.DoEvents();
+                Assert.Equal(@"CORP\jdoe", dlg.ServiceAccount);
+
+                dlg.Controls["textBoxPassword"].Text = "Secret1";
+                dlg.Controls["textBoxConfirmation"].Text = "Secret1";
+                ((Button)dlg.Controls["okButton"]).PerformClick();
+                Assert.Equal(DialogResult.OK, dlg.DialogResult);
+                Assert.Equal("CORP", dlg.DomainName);
+                Assert.Equal("jdoe", dlg.UserName);
+            }
+        }
+
+        [Fact]
+        public void IsValidAccountRefusesWrongPasswordAndEmptyUser()
+        {
+            Environment.SetEnvironmentVariable("STUB_ACCOUNTS", @"CORP\jdoe=Secret1");
+            Assert.True(ServiceAccountSettingsDlg.IsValidAccount("jdoe@corp", "Secret1"));
+            Assert.False(ServiceAccountSettingsDlg.IsValidAccount(@"CORP\jdoe", "secret1"));
+            Assert.False(ServiceAccountSettingsDlg.IsValidAccount("", "Secret1"));
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using Xunit;
 
 namespace LorreTro.Manager.Tools.Tests
@@ -30,6 +31,16 @@ namespace LorreTro.Manager.Tools.Tests
         {
             Assert.Equal("p@ss word", Utils.SecureStringToString(Utils.StringToSecureString("p@ss word")));
             Assert.Null(Utils.SecureStringToString(Utils.StringToSecureString(null)));
+        }
+
+        [Theory]
+        [InlineData("13", true)]
+        [InlineData("42", true)]
+        [InlineData("7", false)]
+        public void IsServerCoreByOperatingSystemSku(string sku, bool serverCore)
+        {
+            Environment.SetEnvironmentVariable("STUB_OS_SKU", sku);
+            Assert.Equal(serverCore, Utils.isServerCore());
         }
     }
 }
