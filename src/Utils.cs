@@ -26,8 +26,7 @@ namespace LorreTro.Manager.Tools
 					// loop through
 					foreach( ManagementObject oItem in oReturnCollection )
 					{
-						ManagementObject result = oItem;
-						using( result )
+						using( oItem )
 						{
 							// The cast requires the property to come back as a boxed UInt32; a
 							// null or other type throws here.
