@@ -349,11 +349,10 @@ namespace LorreTro.Manager.Tools
       userName = null;
       try
       {
-        ADObject[] objects;
         ObjectPickerWrapper objPicker = new ObjectPickerWrapper();
         // A null parentControl throws here inside the try and goes through the exception policy.
         // Reading Handle creates the window handle if it does not exist yet.
-        objects = objPicker.ShowSingleAccountPicker(parentControl.Handle);
+        ADObject[] objects = objPicker.ShowSingleAccountPicker(parentControl.Handle);
 
 
         if (objects != null)
@@ -406,7 +405,7 @@ namespace LorreTro.Manager.Tools
 
         /// Initialize an array of scope init structures (required in DSOP_INIT_INFO)
         DSOP_SCOPE_INIT_INFO[] scopeInitInfos = new DSOP_SCOPE_INIT_INFO[6];
-        for (int i = 0; i < 6; i++)
+        for (int i = 0; i < scopeInitInfos.Length; i++)
         {
           // cbSize must be the marshaled size of the struct, not the managed size. The picker uses
           // it to interpret the record.
@@ -450,8 +449,8 @@ namespace LorreTro.Manager.Tools
 
 
         // Alloc and write blocks of memory to be free'd in the finally block
-        scopeInitInfoBuff = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(DSOP_SCOPE_INIT_INFO)) * (6));
-        for (int i = 0; i < 6; i++)
+        scopeInitInfoBuff = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(DSOP_SCOPE_INIT_INFO)) * scopeInitInfos.Length);
+        for (int i = 0; i < scopeInitInfos.Length; i++)
         {
           // Move structure to mem buffer
           Marshal.StructureToPtr(scopeInitInfos[i], (IntPtr)((long)scopeInitInfoBuff + (i * Marshal.SizeOf(typeof(DSOP_SCOPE_INIT_INFO)))), false);
@@ -462,7 +461,7 @@ namespace LorreTro.Manager.Tools
         DSOP_INIT_INFO initInfo = new DSOP_INIT_INFO();
         initInfo.cbSize = (uint)Marshal.SizeOf(initInfo);
         initInfo.pwzTargetComputer = null; // local machine
-        initInfo.cDsScopeInfos = (uint)6;
+        initInfo.cDsScopeInfos = (uint)scopeInitInfos.Length;
         initInfo.aDsScopeInfos = scopeInitInfoBuff;
         initInfo.flOptions = DSOP_INIT_INFO_FLAGS.DSOP_FLAG_SKIP_TARGET_COMPUTER_DC_CHECK;
         // No extra attributes are fetched, so cFetchedAttributes in the result is zero.
@@ -534,9 +533,8 @@ namespace LorreTro.Manager.Tools
       {
         IntPtr selectionList = byteArrayPtr;
 
-        int selectionCount;
         // cItems is read as a signed int. A count of zero or less leaves selections null.
-        selectionCount = Marshal.ReadInt32(byteArrayPtr);
+        int selectionCount = Marshal.ReadInt32(byteArrayPtr);
 
 
         if (selectionCount > 0)
@@ -584,14 +582,14 @@ namespace LorreTro.Manager.Tools
     {
       try
       {
-        StringBuilder szUPN = new StringBuilder(1024);
-        int cOut = szUPN.Capacity;
+        StringBuilder samCompatibleName = new StringBuilder(1024);
+        int cOut = samCompatibleName.Capacity;
         // cOut passes the buffer capacity in characters. When TranslateName returns false, the ref
         // values are left unchanged.
-        if (NativeMethods.TranslateName(UPN, NativeMethods.EXTENDED_NAME_FORMAT.NameUserPrincipal, NativeMethods.EXTENDED_NAME_FORMAT.NameSamCompatible, szUPN, ref cOut))
+        if (NativeMethods.TranslateName(UPN, NativeMethods.EXTENDED_NAME_FORMAT.NameUserPrincipal, NativeMethods.EXTENDED_NAME_FORMAT.NameSamCompatible, samCompatibleName, ref cOut))
         {
           //look for the backslash[0x005c]
-          string[] tmpStrings = szUPN.ToString().Split(new char[] { '\\' });
+          string[] tmpStrings = samCompatibleName.ToString().Split(new char[] { '\\' });
           // Split always returns at least one element. "CORP\jdoe" gives domain "CORP" and user
           // "jdoe". A result without a backslash becomes the domain, with an empty user. Parts
           // after a second backslash are dropped.
@@ -620,8 +618,7 @@ namespace LorreTro.Manager.Tools
     {
       try
       {
-        string[] adsPathSplit = null;
-        adsPathSplit = System.Text.RegularExpressions.Regex.Split(ADsPath, "^WinNT://([^/]*)/([^/]*)/([^/]*)$");
+        string[] adsPathSplit = System.Text.RegularExpressions.Regex.Split(ADsPath, "^WinNT://([^/]*)/([^/]*)/([^/]*)$");
         if (adsPathSplit.Length > 4)
         {
           DomainName = adsPathSplit[2];
