@@ -20,7 +20,7 @@ namespace LorreTro.Manager.Tools
             {
                 // Splits at the first backslash: "CORP\svc" gives "CORP". With no backslash, or
                 // one at position 0, the current user's domain is used.
-                var i = (textBoxAccount.Text).IndexOf(@"\");
+                var i = textBoxAccount.Text.IndexOf(@"\");
                 return i > 0 ? textBoxAccount.Text.Substring(0, i) : Environment.UserDomainName;
             }
         }
@@ -29,7 +29,7 @@ namespace LorreTro.Manager.Tools
         {
             get
             {
-                var i = (textBoxAccount.Text).IndexOf(@"\");
+                var i = textBoxAccount.Text.IndexOf(@"\");
                 // "CORP\svc" gives "svc". "svc" and "\svc" are returned whole, since i > 0 fails
                 // for both.
                 return i > 0 ? textBoxAccount.Text.Substring(i + 1) : textBoxAccount.Text;
@@ -77,8 +77,7 @@ namespace LorreTro.Manager.Tools
             {
                 // True from the "Default" policy rethrows with the original stack. False reports
                 // the account as invalid.
-                bool rethrow = ExceptionPolicy.HandleException(ex, "Default");
-                if (true == rethrow)
+                if (ExceptionPolicy.HandleException(ex, "Default"))
                     throw;
             }
 
@@ -114,8 +113,7 @@ namespace LorreTro.Manager.Tools
             }
             catch (Exception ex)
             {
-                bool rethrow = ExceptionPolicy.HandleException(ex, "Default");
-                if (true == rethrow)
+                if (ExceptionPolicy.HandleException(ex, "Default"))
                     throw;
             }
             finally
