@@ -77,6 +77,7 @@ namespace LorreTro.Manager.Tools
     {
       void Initialize(ref DSOP_INIT_INFO pInitInfo);
 
+      [MethodImpl(MethodImplOptions.PreserveSig)]
       HRESULT InvokeDialog(IntPtr HWND, out IDataObject lpDataObject);
     }
 
@@ -84,6 +85,10 @@ namespace LorreTro.Manager.Tools
     [ComImport, Guid("17D6CCD8-3B7B-11D2-B9E0-00C04FD8DBF7")]
     [ClassInterface(ClassInterfaceType.None)]
     private class DSObjectPicker { }
+
+
+    [DllImport("ole32.dll")]
+    private static extern void ReleaseStgMedium(ref STGMEDIUM pmedium);
     #endregion
 
 
@@ -524,8 +529,8 @@ namespace LorreTro.Manager.Tools
 
       // get the data object, process the dsselectionlist returned
       dataObj.GetData(ref fmt, ref stgmedium);
-      // GlobalLock turns the HGLOBAL into a readable pointer. It is unlocked in the finally block
-      // even if reading a selection throws.
+      // GlobalLock turns the HGLOBAL into a readable pointer. It is unlocked and the medium released
+      // in the finally block even if reading a selection throws.
       IntPtr byteArrayPtr = NativeMethods.GlobalLock(stgmedium.hGlobal);
       //Increment pointer appropriately while accessing items of structure.
 
@@ -548,7 +553,6 @@ namespace LorreTro.Manager.Tools
           for (int i = 0; i < selectionCount; i++)
           {
             DS_SELECTION retSelection = (DS_SELECTION)Marshal.PtrToStructure(selectionList, typeof(DS_SELECTION));
-            Marshal.DestroyStructure(selectionList, typeof(DS_SELECTION));
 
             //Move pointer past structure that was just accessed.
             selectionList = (IntPtr)((long)selectionList + Marshal.SizeOf(typeof(DS_SELECTION)));
@@ -563,6 +567,7 @@ namespace LorreTro.Manager.Tools
       finally
       {
         if (byteArrayPtr != IntPtr.Zero) NativeMethods.GlobalUnlock(byteArrayPtr);
+        ReleaseStgMedium(ref stgmedium);
       }
       return selections;
     }

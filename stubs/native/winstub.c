@@ -1,8 +1,8 @@
 /*
  * Stand-in for the Windows parts that LorreTro.Manager.Tools calls, so that its code runs under Mono on
- * Linux: ole32's CoCreateInstance with the object picker, kernel32's GlobalLock, GlobalUnlock and
- * CloseHandle, advapi32's LogonUser, netapi32's NetServerEnum and NetApiBufferFree.
- * It is built as libwinstub.so and linked as libole32.so (for mscorlib's CoCreateInstance);
+ * Linux: ole32's CoCreateInstance with the object picker and ReleaseStgMedium, kernel32's GlobalLock,
+ * GlobalUnlock and CloseHandle, advapi32's LogonUser, netapi32's NetServerEnum and NetApiBufferFree.
+ * It is built as libwinstub.so and linked as libole32.so (for the imports from "ole32.dll");
  * stubs/LorreTro.Manager.Tools.dll.config maps the other DLL names to it.
  * Its answers come from the run's environment, lists separated by ';':
  *   STUB_PICKER_SELECTION  ADsPaths that the object picker selects; unset or empty: cancelled
@@ -75,11 +75,9 @@ static const char *list(const char *name)
     return value ? value : "";
 }
 
-/* Copies n bytes of text to UTF-16 at w (or to newly allocated memory when w is NULL). */
+/* Copies n bytes of text to UTF-16 at w. */
 static WCHAR *wide(WCHAR *w, const char *s, size_t n)
 {
-    if (!w)
-        w = malloc((n + 1) * sizeof *w);
     for (size_t i = 0; i < n; i++)
         w[i] = (unsigned char)s[i];
     w[n] = 0;
@@ -148,26 +146,33 @@ static HRESULT NotImplemented(void)
     return E_NOTIMPL;
 }
 
-/* IDataObject::GetData: the selection as a DS_SELECTION_LIST with its DS_SELECTIONs inline. */
+/* IDataObject::GetData: the selection as a DS_SELECTION_LIST in one block, its DS_SELECTIONs inline and
+ * their strings after them. */
 static HRESULT GetData(Object *self, FORMATETC *format, STGMEDIUM *medium)
 {
     if (!(format->tymed & TYMED_HGLOBAL))
         return DV_E_TYMED;
     const char *cursor = self->data, *path;
-    size_t len;
+    size_t len, chars = 0;
     uint32_t count = 0;
-    while (next_part(&cursor, &path, &len))
+    while (next_part(&cursor, &path, &len)) {
         count++;
-    DS_SELECTION_LIST *selections = calloc(1, sizeof *selections + count * sizeof(DS_SELECTION));
+        chars += 2 * len + 7; /* at most: the name, the path and "user", each with its end */
+    }
+    DS_SELECTION_LIST *selections = calloc(1, sizeof *selections + count * sizeof(DS_SELECTION) + chars * sizeof(WCHAR));
     selections->cItems = count;
+    WCHAR *text = (WCHAR *)(selections->aDsSelection + count);
     cursor = self->data;
     for (DS_SELECTION *selection = selections->aDsSelection; next_part(&cursor, &path, &len); selection++) {
         const char *name = path + len;
         while (name > path && name[-1] != '/')
             name--;
-        selection->pwzName = wide(NULL, name, path + len - name);
-        selection->pwzADsPath = wide(NULL, path, len);
-        selection->pwzClass = wide(NULL, "user", 4);
+        selection->pwzName = wide(text, name, path + len - name);
+        text += path + len - name + 1;
+        selection->pwzADsPath = wide(text, path, len);
+        text += len + 1;
+        selection->pwzClass = wide(text, "user", 4);
+        text += 5;
     }
     medium->tymed = TYMED_HGLOBAL;
     medium->hGlobal = selections;
@@ -206,6 +211,13 @@ HRESULT CoCreateInstance(const GUID *clsid, void *outer, uint32_t context, const
     HRESULT result = QueryInterface(picker, iid, out);
     Release(picker);
     return result;
+}
+
+/* Frees the memory of an HGLOBAL medium that has no owner to release it. */
+void ReleaseStgMedium(STGMEDIUM *medium)
+{
+    if (medium->tymed == TYMED_HGLOBAL && !medium->pUnkForRelease)
+        free(medium->hGlobal);
 }
 
 void *GlobalLock(void *memory)
