@@ -46,7 +46,7 @@ namespace LorreTro.Manager.Tools
             this.InitializeComponent();
 
             this.Text = "ZENVIVIO Manager Setup";
-            textBoxAccount.Text = string.IsNullOrEmpty(Environment.UserDomainName) ? Environment.MachineName : Environment.UserDomainName + @"\" + Environment.UserName;
+            textBoxAccount.Text = (string.IsNullOrEmpty(Environment.UserDomainName) ? Environment.MachineName : Environment.UserDomainName) + @"\" + Environment.UserName;
 
             // update items states
             UpdateState();
